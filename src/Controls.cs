@@ -1,0 +1,3 @@
+public enum Controls {
+	MoveLeft, MoveRight, MoveUp, MoveDown, RotateLeft, RotateRight, Place
+}

@@ -1,0 +1,3 @@
+public enum Store {
+	GooglePlay, Amazon, Itunes, Windows
+}
