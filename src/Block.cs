@@ -6,4 +6,10 @@ public class Block : MonoBehaviour {
 	public void KillBolock() {
 		transform.parent.GetComponent<BlockController>().DestroyBlock(transform);
 	}
+
+	// A ball that hits a placed cell goes back to the pool and takes the cell with it.
+	void OnCollisionEnter(Collision collision) {
+		collision.gameObject.SetActive(false);
+		KillBolock();
+	}
 }

@@ -204,6 +204,7 @@ namespace UnityEngine {
 	public class AudioClip : Object { }
 	public class Material { public Color color = Color.white; }
 	public class Rigidbody : Component { public Vector3 velocity; }
+	public class Collision { public GameObject gameObject; }
 
 	public class Renderer : Component {
 		public Material material = new Material();
@@ -227,6 +228,8 @@ namespace UnityEngine {
 	public class Collider : Component {
 		public bool enabled = true;
 		float Half(int i) => Math.Abs(transform.lossyScale[i]) / 2;
+		internal bool Touches(Collider other) =>
+			Enumerable.Range(0, 3).All(i => Math.Abs(transform.position[i] - other.transform.position[i]) < Half(i) + other.Half(i));
 		internal bool Hit(Vector3 origin, Vector3 direction, float far) {
 			float near = 0;
 			for (int i = 0; i < 3; i++) {
@@ -252,12 +255,13 @@ namespace UnityEngine {
 		internal static List<Object> doomed = new List<Object>();
 		internal static List<(MonoBehaviour owner, string method, float time)> invokes = new List<(MonoBehaviour, string, float)>();
 		static List<Routine> routines = new List<Routine>();
+		static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
 		static int frame;
 
 		internal static IEnumerable<T> Live<T>() => objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
 
 		public static void Clear() {
-			objects.Clear(); doomed.Clear(); invokes.Clear(); routines.Clear(); Input.down.Clear();
+			objects.Clear(); doomed.Clear(); invokes.Clear(); routines.Clear(); contacts.Clear(); Input.down.Clear();
 			Time.timeScale = 1;
 		}
 
@@ -266,8 +270,8 @@ namespace UnityEngine {
 			frame++;
 			Time.deltaTime = FrameTime * Time.timeScale;
 			Time.time += Time.deltaTime;
-			Move();
 			Begin();
+			Move();
 			foreach (var b in Live<MonoBehaviour>().Where(b => b.state == 2)) Send(b, "Update");
 			Begin();
 			foreach (var i in invokes.Where(i => i.time <= Time.time).ToList()) {
@@ -305,9 +309,23 @@ namespace UnityEngine {
 			}
 		}
 
-		// Moves each rigidbody by its velocity.
+		// Moves each rigidbody by its velocity; a new contact of its collider calls OnCollisionEnter on both objects.
 		static void Move() {
-			foreach (var body in Live<Rigidbody>()) body.transform.position += body.velocity * Time.deltaTime;
+			var now = new HashSet<(Collider, Collider)>();
+			foreach (var body in Live<Rigidbody>()) {
+				body.transform.position += body.velocity * Time.deltaTime;
+				var own = body.collider;
+				foreach (var other in Physics.Colliders().Where(c => c != own)) {
+					if (!own || !own.enabled || !body.gameObject.activeInHierarchy || !own.Touches(other) || !now.Add((own, other)) || contacts.Contains((own, other))) continue;
+					Touch(body.gameObject, other.gameObject);
+					Touch(other.gameObject, body.gameObject);
+				}
+			}
+			contacts = now;
+		}
+
+		static void Touch(GameObject g, GameObject other) {
+			foreach (var b in g.components.OfType<MonoBehaviour>().ToList()) Send(b, "OnCollisionEnter", new Collision { gameObject = other });
 		}
 
 		static void Flush() {

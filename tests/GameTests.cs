@@ -143,4 +143,62 @@ public class GameTests {
 		Assert.Equal(4, Scene.PlacedCells());
 		Assert.True(Piece);
 	}
+
+	[Fact]
+	public void ABallThatHitsAPlacedBlockDestroysItAndIsIdleAgain() {
+		Play();
+		for (int i = 0; i < 5; i++) Press(KeyCode.A);
+		Assert.Equal("RGG", Colours);
+		var ball = Shoot(new Vector3(2, 0, 3), new Vector3(0, 0, -8));
+		Run(0.5f);
+		Assert.Equal(3, Scene.PlacedCells());
+		Assert.Single(Object.FindObjectsOfType<Transform>(), t => t.gameObject.name == "Explosion(Clone)");
+		Assert.True(gc.audio.isPlaying);
+		Assert.False(ball.activeSelf);
+		Assert.Equal("GGG", Colours);
+	}
+
+	GameObject Shoot(Vector3 from, Vector3 velocity) {
+		var ball = gc._Balls.First(b => !b.activeSelf);
+		ball.SetActive(true);
+		ball.transform.position = from;
+		ball.rigidbody.velocity = velocity;
+		return ball;
+	}
+
+	[Fact]
+	public void ABallThatHitsTheKnightEndsTheRoundOnceAndKeepsTheBestScore() {
+		var output = new StringWriter();
+		System.Console.SetOut(output);
+		Play();
+		gc._SpawnTimer = 0;
+		Engine.Frame();
+		Shoot(new Vector3(0, 3, 0), new Vector3(0, -8, 0));
+		Run(0.5f);
+		Assert.True(gc._GameOver.activeSelf && gc._GameOver.GetComponent<TweenTransform>().played);
+		Assert.Equal("Die", gc._KnightController.animation.playing);
+		Assert.Equal("1", gc._GameOverText.text);
+		Assert.True(gc._Music.isPlaying);
+		Assert.Equal(1, PlayerPrefs.GetFloat("_BestScoreValue"));
+
+		Shoot(new Vector3(0, 3, 0), new Vector3(0, -8, 0));
+		Run(1.5f);
+		Assert.Empty(Object.FindObjectsOfType<Block>());
+		Assert.Single(output.ToString().Split('\n'), l => l.Contains("interstitial"));
+
+		var next = Scene.Build();
+		Engine.Frame();
+		Assert.Equal("1", next._MenuScoreText.text);
+	}
+
+	[Fact]
+	public void ALowerScoreLeavesTheBestScore() {
+		PlayerPrefs.SetFloat("_BestScoreValue", 5);
+		var game = Scene.Build();
+		Engine.Frame();
+		Assert.Equal("5", game._MenuScoreText.text);
+		game.PlayGame();
+		game.GameOver();
+		Assert.Equal(5, PlayerPrefs.GetFloat("_BestScoreValue"));
+	}
 }
