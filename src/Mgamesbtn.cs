@@ -42,6 +42,7 @@ public class Mgamesbtn : MonoBehaviour {
 
     public void GoToShop()
     {
+        Application.OpenURL(Link);
     }
     public void GoToSite()
     {

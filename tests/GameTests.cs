@@ -201,4 +201,25 @@ public class GameTests {
 		game.GameOver();
 		Assert.Equal(5, PlayerPrefs.GetFloat("_BestScoreValue"));
 	}
+
+	[Fact]
+	public void ShopOpensTheLinkOfTheStoreChosenAndSiteAsksForMoreGames() {
+		var output = new StringWriter();
+		System.Console.SetOut(output);
+		var buttons = Object.FindObjectsOfType<Mgamesbtn>()[0];
+		buttons.GoToShop();
+		buttons.GoToSite();
+		var amazon = new GameObject().AddComponent<Mgamesbtn>();
+		amazon.Store = Store.Amazon;
+		Engine.Frame();
+		amazon.GoToShop();
+		Assert.Equal(new[] { "OpenURL: " + buttons.Googleplay, "FOG: more-games page asked for", "OpenURL: " + amazon.Amazon }, output.ToString().Trim().Split('\n'));
+	}
+
+	[Fact]
+	public void AlphaFadesTheGameplayWidget() {
+		var fade = Object.FindObjectsOfType<TrailelAlpha>()[0];
+		fade.SetAlpha();
+		Assert.Equal(0.01f, fade.gameplay.alpha);
+	}
 }
