@@ -169,7 +169,6 @@ namespace UnityEngine {
 		public Transform transform => gameObject.transform;
 		public Collider collider => GetComponent<Collider>();
 		public Renderer renderer => GetComponent<Renderer>();
-		public Rigidbody rigidbody => GetComponent<Rigidbody>();
 		public AudioSource audio => GetComponent<AudioSource>();
 		public Animation animation => GetComponent<Animation>();
 		public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
