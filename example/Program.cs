@@ -96,14 +96,14 @@ public static class Scene {
 		return Object.FindObjectsOfType<Block>().Count(b => b.collider.enabled && b.gameObject.layer == CellLayer);
 	}
 
-	public static string Status(GameController gc) {
+	public static string Status(GameController gc, TrailelAlpha fade) {
 		var piece = gc._CurrentBlockController;
 		return string.Format(System.Globalization.CultureInfo.InvariantCulture,
 			"menu {0} | score {1} | game over {2} ({3}) | knight {4} | piece {5} {6} | placed {7} | balls {8} | time scale {9} | alpha {10}",
 			gc._MenuScoreText.text, gc._GameScoreText.text, gc._GameOverText.text, gc._GameOver.activeSelf ? "shown" : "hidden",
 			gc._KnightController.animation.playing ?? "-", piece ? piece.transform.position.ToString() : "-",
 			piece ? string.Concat(piece._Blocks.Where(t => t && t.renderer).Select(Colour)) : "", PlacedCells(),
-			gc._Balls.Count(b => b.activeSelf), Time.timeScale, Object.FindObjectsOfType<TrailelAlpha>()[0].gameplay.alpha);
+			gc._Balls.Count(b => b.activeSelf), Time.timeScale, fade.gameplay.alpha);
 	}
 }
 
@@ -119,7 +119,7 @@ public static class Program {
 		var fade = Object.FindObjectsOfType<TrailelAlpha>()[0];
 		Engine.Frame();
 		System.Console.WriteLine("commands: w a s d left right down | play pause menu | shop site alpha | wait N");
-		System.Console.WriteLine(Scene.Status(gc));
+		System.Console.WriteLine(Scene.Status(gc, fade));
 		string line;
 		while ((line = System.Console.ReadLine()) != null) {
 			var word = line.Trim().Split(' ');
@@ -137,7 +137,7 @@ public static class Program {
 			else if (word[0] == "site") buttons.GoToSite();
 			else if (word[0] == "alpha") fade.SetAlpha();
 			else System.Console.WriteLine("unknown command: " + line);
-			System.Console.WriteLine(Scene.Status(gc));
+			System.Console.WriteLine(Scene.Status(gc, fade));
 		}
 	}
 }

@@ -106,7 +106,7 @@ namespace UnityEngine {
 		public static bool operator !=(Object a, Object b) => !(a == b);
 		public static Object Instantiate(Object original) => ((GameObject)original).Clone(null);
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-			var copy = ((GameObject)original).Clone(null);
+			var copy = (GameObject)Instantiate(original);
 			copy.transform.position = position;
 			copy.transform.rotation = rotation;
 			return copy;
@@ -227,12 +227,15 @@ namespace UnityEngine {
 	public class Collider : Component {
 		public bool enabled = true;
 		float Half(int i) => Math.Abs(transform.lossyScale[i]) / 2;
-		internal bool Touches(Collider other) =>
-			Enumerable.Range(0, 3).All(i => Math.Abs(transform.position[i] - other.transform.position[i]) < Half(i) + other.Half(i));
+		internal bool Touches(Collider other) {
+			Vector3 p = transform.position, q = other.transform.position;
+			return Enumerable.Range(0, 3).All(i => Math.Abs(p[i] - q[i]) < Half(i) + other.Half(i));
+		}
 		internal bool Hit(Vector3 origin, Vector3 direction, float far) {
 			float near = 0;
+			var p = transform.position;
 			for (int i = 0; i < 3; i++) {
-				float a = (transform.position[i] - Half(i) - origin[i]) / direction[i], b = (transform.position[i] + Half(i) - origin[i]) / direction[i];
+				float a = (p[i] - Half(i) - origin[i]) / direction[i], b = (p[i] + Half(i) - origin[i]) / direction[i];
 				near = Math.Max(near, Math.Min(a, b));
 				far = Math.Min(far, Math.Max(a, b));
 			}
