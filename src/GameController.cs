@@ -132,9 +132,10 @@ using System.Collections.Generic;
                 _SpawnTimer -= Time.deltaTime;
                 if (_SpawnTimer <= 0)
                 {
-                    // The score rises whenever the timer has run out, but the timer is only reset
-                    // when an inactive ball is found to fire.
+                    // The score rises and the timer restarts whenever the timer has run out, even
+                    // when no inactive ball is free to fire.
                     _ScoreValue++;
+                    _SpawnTimer = _SpawnTimerMax;
 
                     _GameScoreText.text = "" + Mathf.RoundToInt(_ScoreValue);
 
@@ -144,7 +145,6 @@ using System.Collections.Generic;
                         {
 
                             bls.SetActive(true);
-                            _SpawnTimer = _SpawnTimerMax;
                             // Each shot shrinks the interval; from 5 at 0.99 it drops below 0.2
                             // after about 320 shots, then grows at 1.03 for about 85 shots until
                             // it reaches half of _SpawnTimerMaxInit (2.5) and starts shrinking

@@ -110,6 +110,12 @@ public class GameTests {
 		var ball = gc._Balls.Single(b => b.activeSelf).transform;
 		Assert.Contains(gc._Cannons, c => Distance(c.position, ball.position) < 3 && Distance(c.position, new Vector3(0, 0)) > Distance(ball.position, new Vector3(0, 0)));
 		Assert.Equal(5 * 0.99f, gc._SpawnTimerMax);
+
+		// With every ball in flight the timer still restarts, so the score rises once, not every frame.
+		foreach (var b in gc._Balls) { b.SetActive(true); b.transform.position = new Vector3(50, 0, 50); }
+		gc._SpawnTimer = 0;
+		Run(1);
+		Assert.Equal("2", gc._GameScoreText.text);
 	}
 
 	static float Distance(Vector3 a, Vector3 b) {
