@@ -37,7 +37,7 @@ public class BlockController : MonoBehaviour {
 
 	public void ChangeLayer(int layer) {
 		foreach(Transform t in _Blocks) {
-			t.gameObject.layer = LayerMask.NameToLayer("UI");
+			t.gameObject.layer = layer;
 		}
 	}
 

@@ -54,7 +54,6 @@ namespace UnityEngine {
 		public int value;
 		public static implicit operator int(LayerMask mask) => mask.value;
 		public static implicit operator LayerMask(int value) => new LayerMask { value = value };
-		public static int NameToLayer(string layerName) => Array.IndexOf(new[] { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" }, layerName);
 	}
 
 	public static class Mathf { public static int RoundToInt(float f) => (int)Math.Round(f); }
