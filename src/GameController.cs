@@ -259,6 +259,13 @@ using System.Collections.Generic;
 
         public void MainMenu()
         {
+            // A game over's delayed KillBlocks runs now, so that it cannot reach the new round.
+            if (IsInvoking("KillBlocks"))
+            {
+                CancelInvoke("KillBlocks");
+                KillBlocks();
+            }
+
             // This also destroys the held block and the preview. Unity treats destroyed objects as
             // null, so Update then spawns fresh ones.
             BlockController[] blocks = FindObjectsOfType<BlockController>();

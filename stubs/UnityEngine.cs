@@ -196,6 +196,8 @@ namespace UnityEngine {
 	public class MonoBehaviour : Component {
 		public void StartCoroutine(IEnumerator routine) => Engine.Step(new Engine.Routine { owner = this, body = routine });
 		public void Invoke(string methodName, float time) => Engine.invokes.Add((this, methodName, Time.time + time));
+		public bool IsInvoking(string methodName) => Engine.invokes.Any(i => i.owner == this && i.method == methodName);
+		public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
 	}
 
 	public class WaitForEndOfFrame { }

@@ -140,7 +140,7 @@ public class GameTests {
 	public void MenuRemovesEveryPieceAndStartsANewRound() {
 		Play();
 		Press(KeyCode.DownArrow);
-		gc._GameOver.SetActive(true);
+		gc.GameOver();
 		var old = Object.FindObjectsOfType<BlockController>();
 		gc.MainMenu();
 		Engine.Frame();
@@ -148,6 +148,10 @@ public class GameTests {
 		Assert.False(gc._GameOver.activeSelf);
 		Assert.Equal(4, Scene.PlacedCells());
 		Assert.True(Piece);
+		// The old round's delayed block kill does not reach the new round's pieces.
+		Run(1.5f);
+		Assert.Equal(4, Scene.PlacedCells());
+		Assert.All(Piece._Blocks, t => Assert.True(t));
 	}
 
 	[Fact]
