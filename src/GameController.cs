@@ -204,7 +204,7 @@ using System.Collections.Generic;
             Block[] blocks = FindObjectsOfType<Block>();
             foreach (Block b in blocks)
             {
-                b.KillBolock();
+                b.KillBlock();
             }
 
            AdmobAd.Instance().ShowInterstitialAd();
