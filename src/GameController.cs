@@ -139,12 +139,12 @@ using System.Collections.Generic;
 
                     _GameScoreText.text = "" + Mathf.RoundToInt(_ScoreValue);
 
-                    foreach (GameObject bls in _Balls)
+                    foreach (GameObject ball in _Balls)
                     {
-                        if (!bls.activeSelf)
+                        if (!ball.activeSelf)
                         {
 
-                            bls.SetActive(true);
+                            ball.SetActive(true);
                             // Each shot shrinks the interval; from 5 at 0.99 it drops below 0.2
                             // after about 320 shots, then grows at 1.03 for about 85 shots until
                             // it reaches half of _SpawnTimerMaxInit (2.5) and starts shrinking
@@ -152,13 +152,13 @@ using System.Collections.Generic;
                             _SpawnTimerMax = _SpawnTimerMax * _SpawnAdjust;
                             // The integer Random.Range excludes its upper bound, so this picks
                             // cannon 0 to 3 and needs at least four cannons.
-                            Transform cann = _Cannons[Random.Range(0, 4)];
-                            Transform bTransform = bls.transform;
-                            bTransform.position = cann.position;
-                            bTransform.rotation = cann.transform.rotation;
-                            bTransform.Rotate(0, Random.Range(-_BallSpread, _BallSpread), 0);
-                            bls.rigidbody.velocity = bTransform.forward * _BallSpeed;
-                            cann.audio.Play();
+                            Transform cannon = _Cannons[Random.Range(0, 4)];
+                            Transform ballTransform = ball.transform;
+                            ballTransform.position = cannon.position;
+                            ballTransform.rotation = cannon.transform.rotation;
+                            ballTransform.Rotate(0, Random.Range(-_BallSpread, _BallSpread), 0);
+                            ball.rigidbody.velocity = ballTransform.forward * _BallSpeed;
+                            cannon.audio.Play();
 
                         // This is checked after the multiplication, so the switch uses the
                         // interval the next shot will wait.
