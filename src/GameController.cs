@@ -155,7 +155,7 @@ using System.Collections.Generic;
                             Transform cannon = _Cannons[Random.Range(0, 4)];
                             Transform ballTransform = ball.transform;
                             ballTransform.position = cannon.position;
-                            ballTransform.rotation = cannon.transform.rotation;
+                            ballTransform.rotation = cannon.rotation;
                             ballTransform.Rotate(0, Random.Range(-_BallSpread, _BallSpread), 0);
                             ball.rigidbody.velocity = ballTransform.forward * _BallSpeed;
                             cannon.audio.Play();
